@@ -1,0 +1,128 @@
+using UnityEngine;
+using MobileGameDemo;
+
+namespace MobileGameDemo
+{
+    public class AutoGrowSlider : MonoBehaviour
+    {
+        public delegate void FloatHandel(float sliderValue, float totalValue);
+        public delegate void VoidHandel();
+        public delegate void PlayFinsh();
+        public AutoGrowSlider.FloatHandel mValueUpdateHandle;
+        public AutoGrowSlider.VoidHandel mValueFinishHandel;
+        public AutoGrowSlider.PlayFinsh mFinsh;
+        public UISlider mUISlider;
+        public UISprite mUISprite;
+
+        public float mGrowTime = 0.01f;
+        public float mGrowValue = 0.1f;
+        public bool mLastZeroValueInTopNeedReset = true;
+        public float mTotalValue = 0;
+        private float mDetlaTime = 0;
+
+        private bool mDelay = false;
+        private float mDelayValue = 0;
+        void Start()
+        {
+            mDetlaTime = mGrowTime;
+            mDelay = false;
+        }
+
+
+
+        void Update()
+        {
+            if (mTotalValue > 0)
+            {
+                mDetlaTime += Time.unscaledDeltaTime;
+                if (mDetlaTime > mGrowTime)
+                {
+                    float sliderValue = 0.0f;
+                    if (null != mUISlider)
+                    {
+                        sliderValue = mUISlider.value;
+                    }
+                    else if (null != mUISprite)
+                    {
+                        sliderValue = mUISprite.fillAmount;
+                    }
+
+                    sliderValue += (mTotalValue > mGrowValue ? mGrowValue : mTotalValue);
+                    if (null != mValueUpdateHandle)
+                        mValueUpdateHandle(sliderValue, mTotalValue);
+
+                    mTotalValue -= mGrowValue;
+
+                    if (sliderValue >= 0.999f)
+                    {
+                        bool callFinsh = true;
+                        if (mTotalValue <= 0.001f && !mLastZeroValueInTopNeedReset)
+                        {
+                            callFinsh = false;
+                        }
+
+                        if (true == callFinsh)
+                        {
+                            sliderValue -= 1.0f;
+                            if (null != mValueFinishHandel)
+                                mValueFinishHandel();
+                        }
+                    }
+
+                    if (null != mUISlider)
+                    {
+                        mUISlider.value = sliderValue;
+                    }
+                    else if (null != mUISprite)
+                    {
+                        mUISprite.fillAmount = sliderValue;
+                    }
+
+                    if (mTotalValue <= 0.001f)
+                        mTotalValue = 0.0f;
+
+                    mDetlaTime = 0.0f;
+                }
+            }
+            else
+            {
+                if (mDelay)
+                {
+                    if (null != mUISlider)
+                    {
+                        mUISlider.value = mDelayValue;
+                        if (null != mValueUpdateHandle)
+                            mValueUpdateHandle(mUISlider.value, mTotalValue);
+                    }
+                    else if (null != mUISprite)
+                    {
+                        mUISprite.fillAmount = mDelayValue;
+                        if (null != mValueUpdateHandle)
+                            mValueUpdateHandle(mUISprite.fillAmount, mTotalValue);
+                    }
+                    mDelayValue = 0.0f;
+                    mDelay = false;
+                }
+
+                if (null != mFinsh)
+                    mFinsh();
+            }
+        }
+
+        public void AddValue(float value)
+        {
+            mTotalValue += value;
+        }
+
+        public void Reset()
+        {
+            mTotalValue = 0.0f;
+            mDetlaTime = 0.0f;
+        }
+
+        public bool isOver()
+        {
+            return mTotalValue > 0 ? false : true;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace MobileGameDemo
+{
+	public class BaseScript : MonoBehaviour
+	{
+		public BaseScript()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace UniLua
+{
+    public enum DumpStatus : int
+    {
+        OK              = 0,
+        ERROR           = 1
+    }
+}
