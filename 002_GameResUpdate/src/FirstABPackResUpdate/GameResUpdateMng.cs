@@ -9,6 +9,9 @@ using System.Xml;
 using System.Security.Cryptography;
 using GameResUpdate;
 using MobileGameDemo;
+using SevenZip;
+using FileSize = OBBResUpdate.FileSize;
+using Time = UnityEngine.Time;
 
 namespace FirstABPackResUpdate
 {

@@ -978,6 +978,11 @@ namespace GameResUpdate {
 			child.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 		}
 		
+		public static UnityEngine.Object LoadResource(string path)
+		{
+			return Resources.Load(path);
+		}
+		
 		public static string OpenText(string path)
 		{
 			string text = string.Empty;

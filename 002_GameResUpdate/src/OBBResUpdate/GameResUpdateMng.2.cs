@@ -9,6 +9,7 @@ using System.Text;
 using System.Xml;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// OBB资源更新管理
