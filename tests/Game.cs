@@ -82,6 +82,23 @@ namespace Tests
             return client != null && client.GetType().FullName == "MobileGameDemo.GameManager";
         }
 
+        // What the game writes to standard output meanwhile.
+        public static string Output(Action action)
+        {
+            TextWriter before = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(before);
+            }
+            return output.ToString();
+        }
+
         public static string Str(uint key)
         {
             return FontTextPropertyMgr.GetStr(key);

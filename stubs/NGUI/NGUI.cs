@@ -1,5 +1,5 @@
 // Stand-in for NGUI, the UI library the game's prefabs use (global namespace): only the members the
-// project calls. A label whose text changes prints "[UI] <path>: <text>", the screen of this headless host.
+// project calls. A shown label whose text changes prints "[UI] <path>: <text>", the screen of this headless host.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour
@@ -11,19 +11,17 @@ public class UIWidget : MonoBehaviour
 
 public class UILabel : UIWidget
 {
-    private string mText;
+    private string mShown;
     public bool TextSetOnce;
+    public string text;
 
-    public string text
+    // The label is drawn at the end of the frame: a text that changed there is printed.
+    private void LateUpdate()
     {
-        get { return mText; }
-        set
+        if (mShown != text)
         {
-            if (mText != value)
-            {
-                mText = value;
-                Debug.Log("[UI] " + transform.Path() + ": " + value);
-            }
+            mShown = text;
+            Debug.Log("[UI] " + transform.Path() + ": " + text);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
             mPosted.Enqueue(action);
         }
 
-        // One frame: posted actions, pending Starts, FixedUpdate, Update, coroutines, then destroys.
+        // One frame: posted actions, pending Starts, FixedUpdate, Update, coroutines, LateUpdate, then destroys.
         public static void Step()
         {
             Time.BeginFrame();
@@ -40,25 +40,29 @@ namespace UnityEngine
                     mb.Send("Start");
                 }
             }
-            foreach (string message in new[] { "FixedUpdate", "Update" })
-            {
-                foreach (MonoBehaviour mb in Behaviours())
-                {
-                    if (mb.mStarted && mb.isActiveAndEnabled)
-                    {
-                        mb.Send(message);
-                    }
-                }
-            }
+            SendAll("FixedUpdate");
+            SendAll("Update");
             foreach (MonoBehaviour mb in Behaviours())
             {
                 mb.StepCoroutines();
             }
+            SendAll("LateUpdate");
             List<Object> dead = mToDestroy;
             mToDestroy = new List<Object>();
             foreach (Object obj in dead)
             {
                 Object.DestroyImmediate(obj);
+            }
+        }
+
+        private static void SendAll(string message)
+        {
+            foreach (MonoBehaviour mb in Behaviours())
+            {
+                if (mb.mStarted && mb.isActiveAndEnabled)
+                {
+                    mb.Send(message);
+                }
             }
         }
 
