@@ -99,7 +99,7 @@ namespace UnityEngine
                 {
                     foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (m.Name == name && m.GetParameters().Length <= 1)
+                        if (m.Name == name)
                         {
                             method = m;
                             break;
@@ -385,7 +385,8 @@ namespace UnityEngine
             return component;
         }
 
-        // Calls the method of that name, public or not, on every component of the object.
+        // Calls the method of that name, public or not, on every component of the object;
+        // the value of a method of several parameters is the array of its arguments.
         public void SendMessage(string methodName, object value = null)
         {
             foreach (Component component in mComponents.ToArray())
@@ -517,7 +518,8 @@ namespace UnityEngine
             }
             try
             {
-                return method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { value });
+                int count = method.GetParameters().Length;
+                return method.Invoke(this, count == 0 ? null : count == 1 ? new[] { value } : (object[])value);
             }
             catch (TargetInvocationException e)
             {
