@@ -118,7 +118,7 @@ namespace Tests
             CollisionScript wall = Make<CollisionScript>("wall");
             wall.gameObject.AddComponent<BoxCollider>();
             BoxCollider player = Make<BoxCollider>("player");
-            Collision hit = new Collision { collider = player };
+            Collision hit = new Collision();
             wall.CollisionEnterEvent += c => seen.Add(c);
             wall.TriggerEnterEvent += c => seen.Add("enter " + c.gameObject.name);
             wall.TriggerExitEvnet += c => seen.Add("exit " + c.gameObject.name);

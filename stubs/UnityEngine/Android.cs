@@ -13,7 +13,7 @@ namespace UnityEngine
         private string mClassName;
         private string mPath;
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             mClassName = className;
         }

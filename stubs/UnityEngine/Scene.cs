@@ -6,8 +6,6 @@ namespace UnityEngine
 {
     public struct Vector2
     {
-        public float x;
-        public float y;
     }
 
     public struct Vector3
@@ -163,7 +161,6 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider;
     }
 
     public static class Physics
@@ -193,11 +190,7 @@ namespace UnityEngine
         }
     }
 
-    public class ScriptableObject : Object
-    {
-    }
-
-    public class StateMachineBehaviour : ScriptableObject
+    public class StateMachineBehaviour : Object
     {
         public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
         {
