@@ -445,9 +445,8 @@ namespace UnityEngine
             {
                 component.Kill();
             }
-            mTransform.parent = null;
-            Engine.mRoots.Remove(this);
             mDestroyed = true;
+            mTransform.parent = null;
         }
     }
 
