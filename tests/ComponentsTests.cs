@@ -324,9 +324,13 @@ namespace Tests
         public void TheFirstLuaInitHelperCreatesTheSharedStateWithItsLibraries()
         {
             LuaInitHelper.Lua = null;
-            Make<LuaInitHelper>("lua");
+            Assert.Equal("", Game.Output(() => Make<LuaInitHelper>("lua")));
             UniLua.ILuaState lua = LuaInitHelper.Lua;
-            Assert.Equal(2.0, ((UniLua.LuaState)lua).mScript.DoString("return math.floor(2.5)").Number);
+            string file = Path.GetTempFileName().Replace("\\", "/");
+            Assert.Equal("2 read back true", ((UniLua.LuaState)lua).mScript.DoString(
+                "local f = io.open('" + file + "', 'w') f:write('read back') f:close() f = io.open('" + file + "') " +
+                "local text = f:read('*a') f:close() os.remove('" + file + "') return math.floor(2.5) .. ' ' .. text .. ' ' .. tostring(os.getenv('PATH') ~= nil)").String);
+            Assert.False(File.Exists(file));
             Make<LuaInitHelper>("again");
             Assert.Same(lua, LuaInitHelper.Lua);
         }
