@@ -95,8 +95,10 @@ namespace Tests
                 g.mValueFinishHandel = () => calls.Add("wrap");
                 g.mFinsh = () => calls.Add("finish");
             });
+            Frames(2);
             grow.AddValue(0.75f);
             Assert.True(Game.RunUntil(() => calls.Contains("finish")));
+            Frames(3);
             Assert.Equal(new[] { "update 0.75", "update 1", "wrap", "update 0.25", "finish" }, calls);
             Assert.Equal(0.25f, slider.value);
 
@@ -252,7 +254,17 @@ namespace Tests
             Send(drag, "RegionOnPress", drag.gameObject, false);
             Frames(1);
             Assert.False(icon.activeSelf);
-            Assert.Equal(new[] { "begin bag", "drag slot", "end slot", "begin bag", "fail bag" }, calls);
+
+            // A failed drag of another drag effect ends there, not in the first one.
+            GameObject coin = Make<BoxCollider>("coin").gameObject;
+            FakeDragEffect chest = Make<FakeDragEffect>("chest", d => { d.DragObject = coin; d.DragFailHandle = (container, dragged) => calls.Add("chest fail " + container.name); });
+            icon.SetActive(true);
+            Send(chest, "RegionOnPress", chest.gameObject, true);
+            Send(chest, "RegionOnPress", chest.gameObject, false);
+            Frames(1);
+            Assert.True(icon.activeSelf);
+            Assert.False(coin.activeSelf);
+            Assert.Equal(new[] { "begin bag", "drag slot", "end slot", "begin bag", "fail bag", "chest fail chest" }, calls);
         }
 
         [Fact]

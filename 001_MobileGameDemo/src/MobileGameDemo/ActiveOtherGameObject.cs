@@ -19,13 +19,12 @@ namespace MobileGameDemo
             {
                 right = false;
             }
-
-            if ( NeedActiveObjects.Length != mActived.Length || NeedActiveObjects.Length != DelayTime.Length || mActived.Length != DelayTime.Length)
+            else if ( NeedActiveObjects.Length != mActived.Length || NeedActiveObjects.Length != DelayTime.Length || mActived.Length != DelayTime.Length)
             {
                 right = false;
             }
 
-            for (int i = 0; i < NeedActiveObjects.Length; i++)
+            for (int i = 0; right && i < NeedActiveObjects.Length; i++)
             {
                 if (null == NeedActiveObjects[i])
                 {

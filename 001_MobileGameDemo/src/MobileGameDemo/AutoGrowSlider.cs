@@ -22,6 +22,7 @@ namespace MobileGameDemo
 
         private bool mDelay = false;
         private float mDelayValue = 0;
+        private bool mGrowing = false;
         void Start()
         {
             mDetlaTime = mGrowTime;
@@ -104,14 +105,16 @@ namespace MobileGameDemo
                     mDelay = false;
                 }
 
-                if (null != mFinsh)
+                if (null != mFinsh && mGrowing)
                     mFinsh();
+                mGrowing = false;
             }
         }
 
         public void AddValue(float value)
         {
             mTotalValue += value;
+            mGrowing = true;
         }
 
         public void Reset()

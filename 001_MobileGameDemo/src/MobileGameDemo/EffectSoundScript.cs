@@ -73,6 +73,10 @@ namespace MobileGameDemo
             int count = SoundClip.Length;
             if (SoundSource.Length != count)
             {
+                for (int i = 0; i < SoundSource.Length; i++)
+                {
+                    DestroyImmediate(SoundSource[i]);
+                }
                 Array.Resize(ref IsPlay, count);
                 Array.Resize(ref SoundSource, count);
 

@@ -37,6 +37,7 @@ namespace MobileGameDemo
 			if(null == mEnviromentNode)
 			{
 				Debug.LogError("Not have EnviromentNode!!!!");
+				return;
 			}
 			mAnimator = mEnviromentNode.GetComponent<Animator>();
 			if(null == mAnimator)

@@ -12,6 +12,7 @@ namespace MobileGameDemo
 
         public GameObject DragObject;
         private static GameObject CurContanier;
+        private static FakeDragEffect CurDragEffect;
 
         private static bool DragActive;
         private static bool NeedDragFail;
@@ -24,7 +25,7 @@ namespace MobileGameDemo
 
         void Update()
         {
-            if (NeedDragFail)
+            if (NeedDragFail && CurDragEffect == this)
             {
                 if (null != DragFailHandle)
                     DragFailHandle(CurContanier, DragObject);
@@ -49,6 +50,7 @@ namespace MobileGameDemo
                 DragObject.gameObject.transform.localPosition = pos;
                 DragActive = true;
                 CurContanier = go;
+                CurDragEffect = this;
             }
 
             if (DragActive && !state)

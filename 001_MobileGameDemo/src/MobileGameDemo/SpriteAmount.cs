@@ -63,6 +63,7 @@ namespace MobileGameDemo
                         if (true == callFinsh)
                         {
                             sliderValue -= 1.0f;
+                            mTotalValue = System.Math.Max(mTotalValue, 0.0f) + sliderValue;
                             if (null != mValueFinishHandel)
                                 mValueFinishHandel();
                         }
