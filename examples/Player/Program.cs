@@ -13,6 +13,8 @@ static class Program
         new GameObject("Launcher").AddComponent<Launcher>();
         new Thread(ReadCommands) { IsBackground = true }.Start();
         Engine.Run();
+        // The app's process ends, and with it the threads the game left running, as on the phone.
+        Environment.Exit(0);
     }
 
     static void ReadCommands()

@@ -15,6 +15,8 @@ namespace UnityEngine
         internal static List<GameObject> mRoots = new List<GameObject>();
         internal static List<Object> mToDestroy = new List<Object>();
         internal static volatile bool mQuit;
+        // Unity's main thread: the one that runs the frames and makes the scene's objects.
+        internal static Thread mMainThread;
         private static ConcurrentQueue<Action> mPosted = new ConcurrentQueue<Action>();
 
         // Runs an action on the main thread at the start of the next frame.
@@ -26,6 +28,7 @@ namespace UnityEngine
         // One frame: posted actions, pending Starts, FixedUpdate, Update, coroutines, LateUpdate, then destroys.
         public static void Step()
         {
+            mMainThread = Thread.CurrentThread;
             Time.BeginFrame();
             Action action;
             while (mPosted.TryDequeue(out action))
@@ -145,6 +148,10 @@ namespace UnityEngine
 
         public static Object Instantiate(Object original)
         {
+            if (Thread.CurrentThread != Engine.mMainThread)
+            {
+                throw new InvalidOperationException("Instantiate can only be called from the main thread.");
+            }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = source.Clone(map);
@@ -204,6 +211,7 @@ namespace UnityEngine
 
         public GameObject(string name) : this(name, true)
         {
+            Engine.mMainThread = Thread.CurrentThread;
             Engine.mRoots.Add(this);
         }
 
