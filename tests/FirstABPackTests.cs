@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -52,6 +53,39 @@ namespace Tests
                 }
                 Assert.Equal("guid-1", File.ReadAllText(Game.ABs + "/../FirstABPackComplete.txt"));
                 Assert.Empty(Directory.GetFiles(Game.ABs + "/packs"));
+            }
+        }
+
+        // A pack that can't be saved (the storage is full) or unpacked stops the flow at the disk-full box:
+        // nothing is marked as downloaded or done and the game does not go on.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void APackThatCannotBeSavedOrUnpackedStopsAtTheDiskFullBox(bool saveFails)
+        {
+            using (Game game = Serve("guid-1", "guid-1"))
+            {
+                if (saveFails)
+                {
+                    File.WriteAllBytes(game.Server + "/packs/2", new byte[8192]);
+                    Game.DiskFull(Game.ABs + "/packs/2CompressTemp");
+                }
+                else
+                {
+                    File.WriteAllBytes(game.Server + "/packs/2", Lzma.Compress(Encoding.UTF8.GetBytes("not a pack")));
+                }
+                game.Start();
+                Assert.True(Game.RunUntil(() => GameObject.Find("Msg") != null));
+                Game.Click("Button3/Background");
+                Assert.True(Game.RunUntil(() => GameObject.Find("Msg") != null && Game.Label("Msg") == Game.Str(4500020)));
+                Game.RunUntil(() => false, 0.5);
+                Assert.False(File.Exists(Game.ABs + "/packs/2_DownLoadComplete") && saveFails);
+                Assert.False(File.Exists(Game.ABs + "/../FirstABPackComplete.txt"));
+                Assert.False(Game.ClientStarted());
+
+                // The box's OK ends the app and its unpacking threads: here they end as a finished flow ends them.
+                typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildOBBFileExcute", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(GameObject.Find("Launcher").GetComponent<FirstABPackResUpdate.GameResUpdateMng>(), true);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -45,6 +46,16 @@ namespace Tests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
+        }
+
+        [DllImport("libc")]
+        static extern int symlink(string target, string path);
+
+        // The phone's storage is full where this file is written: it points at /dev/full.
+        public static void DiskFull(string file)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            symlink("/dev/full", file);
         }
 
         // The first scene: GameManager and Launcher.

@@ -167,6 +167,8 @@ namespace FirstABPackResUpdate
 		#region 操作完后的退出
 		private bool mDiskFullOperHandle = false;
 		private bool mGameErrorOperHandle = false;
+		//解压线程出错，交给主线程弹出磁盘满提示框
+		private volatile bool mDecompressError = false;
 		#endregion
 		#region 当前下载参数
 		private object mCurrentDownLoadParam;
@@ -372,6 +374,12 @@ namespace FirstABPackResUpdate
 		//每帧执行的函数
 		public void Update()
 		{
+			if (mDecompressError)
+			{
+				//引擎接口只能在主线程调用，流程暂停
+				DiskFullOper();
+				return;
+			}
 			if (mDownLoadComplete && compressBytes1.Count == 0 && compressBytes2.Count == 0)
 			{
 				mBadConnectObj.SetActive(false);
@@ -409,6 +417,8 @@ namespace FirstABPackResUpdate
 					mYieldReturnWWWWaitTimeDelta += Time.unscaledDeltaTime;
 					if (mYieldReturnWWWWaitTimeDelta > mWaitSingleBytesDownLoadLimit)
 					{
+						mCurWWW.Dispose();
+						mCurWWW = null;
 						mNeedRetryDownLoad = true;
 						mYieldReturnWWWWaitTimeDelta = 0.0f;
 						mCountYieldReturnWWW = false;
@@ -752,9 +762,14 @@ namespace FirstABPackResUpdate
 				serverParam.Add(server);
 				HandleFinishDownload serverHandleFinishDown = delegate ()
 				{
-					ReplaceLocalRes(file + "CompressTemp", mCurWWW.bytes);
+					bool saved = ReplaceLocalRes(file + "CompressTemp", mCurWWW.bytes);
 					mCurWWW.Dispose();
 					mCurWWW = null;
+					if (!saved)
+					{
+						//磁盘满，流程暂停，不标记下载完成
+						return;
+					}
 
 					//标记该文件已经下载
 					FileStream fs = new FileStream(localPath + "_DownLoadComplete", FileMode.Create);
@@ -766,14 +781,20 @@ namespace FirstABPackResUpdate
 					if (compressBytes1.Count > compressBytes2.Count)
 					{
 						//加入解压队列
-						compressBytes2.Enqueue(data);
+						lock (compressBytes2)
+						{
+							compressBytes2.Enqueue(data);
+						}
 						//开始下一个文件的下载
 						downLoadAssets();
 					}
 					else
 					{
 						//加入解压队列
-						compressBytes1.Enqueue(data);
+						lock (compressBytes1)
+						{
+							compressBytes1.Enqueue(data);
+						}
 						//开始下一个文件的下载
 						downLoadAssets();
 					}
@@ -788,14 +809,20 @@ namespace FirstABPackResUpdate
 				if (compressBytes1.Count > compressBytes2.Count)
 				{
 					//加入解压队列
-					compressBytes2.Enqueue(data);
+					lock (compressBytes2)
+					{
+						compressBytes2.Enqueue(data);
+					}
 					//开始下一个文件的下载
 					downLoadAssets();
 				}
 				else
 				{
 					//加入解压队列
-					compressBytes1.Enqueue(data);
+					lock (compressBytes1)
+					{
+						compressBytes1.Enqueue(data);
+					}
 					//开始下一个文件的下载
 					downLoadAssets();
 				}
@@ -814,7 +841,11 @@ namespace FirstABPackResUpdate
 				{
 					try
 					{
-						DecompressData data = (DecompressData)compressBytes1.Peek();
+						DecompressData data;
+						lock (compressBytes1)
+						{
+							data = (DecompressData)compressBytes1.Peek();
+						}
 						CheckFolder(getPath(data.localPath));
 						if (File.Exists(data.localPath + "CompressTemp"))
 						{
@@ -829,9 +860,12 @@ namespace FirstABPackResUpdate
 					catch (Exception E)
 					{
 						Debug.LogWarning(E.ToString());
-						DiskFullOper();
+						mDecompressError = true;
 					}
-					compressBytes1.Dequeue();
+					lock (compressBytes1)
+					{
+						compressBytes1.Dequeue();
+					}
 				}
 
 				if (mBuildOBBFileExcute)
@@ -851,7 +885,11 @@ namespace FirstABPackResUpdate
 				{
 					try
 					{
-						DecompressData data = (DecompressData)compressBytes2.Peek();
+						DecompressData data;
+						lock (compressBytes2)
+						{
+							data = (DecompressData)compressBytes2.Peek();
+						}
 						CheckFolder(getPath(data.localPath));
 						if (File.Exists(data.localPath + "CompressTemp"))
 						{
@@ -865,9 +903,12 @@ namespace FirstABPackResUpdate
 					catch (Exception E)
 					{
 						Debug.LogWarning(E.ToString());
-						DiskFullOper();
+						mDecompressError = true;
 					}
-					compressBytes2.Dequeue();
+					lock (compressBytes2)
+					{
+						compressBytes2.Dequeue();
+					}
 				}
 
 				if (mBuildOBBFileExcute)
