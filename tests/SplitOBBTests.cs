@@ -51,6 +51,46 @@ namespace Tests
             }
         }
 
+        // A piece that can't be saved (the storage is full) or read into the OBB file stops the flow at the
+        // disk-full box: it is not marked as downloaded, the pieces stay and the OBB file is not marked done.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void APieceThatCannotBeSavedOrJoinedStopsAtTheDiskFullBox(bool joinFails)
+        {
+            using (Game game = Serve("guid-1", "guid-1"))
+            {
+                string held = Game.ABs + "/" + Pieces[1];
+                if (joinFails)
+                {
+                    foreach (string piece in Pieces)
+                    {
+                        Game.Write(Game.ABs + "/" + piece, "[" + piece + "]");
+                        Game.Write(Game.ABs + "/" + piece + "_complete", "");
+                    }
+                }
+                else
+                {
+                    File.WriteAllBytes(game.Server + "/" + Pieces[1], new byte[8192]);
+                    Game.DiskFull(held);
+                }
+                using (joinFails ? File.Open(held, FileMode.Open, FileAccess.ReadWrite, FileShare.None) : null)
+                {
+                    game.Start();
+                    if (!joinFails)
+                    {
+                        Assert.True(Game.RunUntil(() => GameObject.Find("Msg") != null));
+                        Game.Click("Button3/Background");
+                    }
+                    Assert.True(Game.RunUntil(() => GameObject.Find("Msg") != null && Game.Label("Msg") == Game.Str(4500020)));
+                    Game.RunUntil(() => false, 0.5);
+                }
+                Assert.Equal(joinFails, File.Exists(held + "_complete"));
+                Assert.Equal(joinFails, File.Exists(Game.ABs + "/" + Pieces[2]));
+                Assert.False(File.Exists(Game.ABs + "/../OBBFileComplete.txt"));
+            }
+        }
+
         [Fact]
         public void AServerGuidThatDiffersAsksForTheNewApp()
         {

@@ -280,6 +280,8 @@ namespace OBBResUpdate
                     mYieldReturnWWWWaitTimeDelta += Time.unscaledDeltaTime;
                     if (mYieldReturnWWWWaitTimeDelta > mWaitSingleBytesDownLoadLimit)
                     {
+                        mCurWWW.Dispose();
+                        mCurWWW = null;
                         mNeedRetryDownLoad = true;
                         mYieldReturnWWWWaitTimeDelta = 0.0f;
                         mCountYieldReturnWWW = false;
@@ -409,12 +411,15 @@ namespace OBBResUpdate
                     mCurError = ex.Message;
                     Debug.LogWarning(ex.Message);
                     DiskFullOper();
-                    break;
+                    //OBB不完整，保留已下载的分块，不标记完成
+                    yield break;
                 }
                 finally
                 {
-                    itemStream.Close();
-                    targetStream.Close();
+                    if (itemStream != null)
+                        itemStream.Close();
+                    if (targetStream != null)
+                        targetStream.Close();
                 }
             }
 
@@ -660,8 +665,13 @@ namespace OBBResUpdate
             param.Add(url);
             HandleFinishDownload finishFun = delegate()
             {
-                //保存下载文件
-                ReplaceLocalRes(file, mCurWWW.bytes);
+                //保存下载文件，失败时流程暂停
+                if (!ReplaceLocalRes(file, mCurWWW.bytes))
+                {
+                    mCurWWW.Dispose();
+                    mCurWWW = null;
+                    return;
+                }
                 //获取已经下载的数量
                 mCurrentDownLoadBytes += mCurDownLoadAssetBytes;
                 mCurDownLoadAssetProgress = 0;
@@ -687,9 +697,9 @@ namespace OBBResUpdate
             {
                 CheckFolder(getPath(absPath));
                 completeFile = new FileStream(absPath, FileMode.Create);
-                writeAbsCompleteFile = new FileStream(absPath + "_complete", FileMode.Create);
                 completeFile.Write(data, 0, data.Length);
                 completeFile.Flush();
+                writeAbsCompleteFile = new FileStream(absPath + "_complete", FileMode.Create);
             }
             catch (IOException ex)
             {                
@@ -699,8 +709,10 @@ namespace OBBResUpdate
             }
             finally
             {
-                completeFile.Close();
-                writeAbsCompleteFile.Close();
+                if (completeFile != null)
+                    completeFile.Close();
+                if (writeAbsCompleteFile != null)
+                    writeAbsCompleteFile.Close();
             }
 
             return re;
@@ -950,6 +962,7 @@ namespace OBBResUpdate
             {
                 string error = string.Format("{0}, {1}-{2}, out of range", filename, m_iStartPos, m_iSecPos);
                 Debug.LogError(error);
+                return null;
             }
 
             byte[] fileData = new byte[m_iSecPos];
