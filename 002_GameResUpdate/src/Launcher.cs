@@ -171,6 +171,11 @@ public class Launcher : MonoBehaviour
         TextAsset serverHttp = Resources.Load("RunTimeDllServer") as TextAsset;
         WWW protobuf_net = new WWW(serverHttp.text + "/protobuf-net.dll?_t=" + System.Guid.NewGuid().ToString().Replace("-", string.Empty));
         yield return protobuf_net;
+        if (!string.IsNullOrEmpty(protobuf_net.error))
+        {
+            Debug.LogError(protobuf_net.error + " and the url is : " + protobuf_net.url);
+            yield break;
+        }
         Assembly.Load(protobuf_net.bytes);
         protobuf_net.Dispose();
         Debug.Log("RunTimeDll protobuf_net finish");
@@ -178,6 +183,11 @@ public class Launcher : MonoBehaviour
 
         WWW gameClient = new WWW(serverHttp.text + "/client.dll?_t=" + System.Guid.NewGuid().ToString().Replace("-", string.Empty));
         yield return gameClient;
+        if (!string.IsNullOrEmpty(gameClient.error))
+        {
+            Debug.LogError(gameClient.error + " and the url is : " + gameClient.url);
+            yield break;
+        }
         Assembly assembly = Assembly.Load(gameClient.bytes);
         gameClient.Dispose();
         Debug.Log("RunTimeDll gameClient finish");
