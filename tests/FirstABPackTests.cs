@@ -79,7 +79,7 @@ namespace Tests
                 Game.Click("Button3/Background");
                 Assert.True(Game.RunUntil(() => GameObject.Find("Msg") != null && Game.Label("Msg") == Game.Str(4500020)));
                 Game.RunUntil(() => false, 0.5);
-                Assert.False(File.Exists(Game.ABs + "/packs/2_DownLoadComplete") && saveFails);
+                Assert.Equal(!saveFails, File.Exists(Game.ABs + "/packs/2_DownLoadComplete"));
                 Assert.False(File.Exists(Game.ABs + "/../FirstABPackComplete.txt"));
                 Assert.False(Game.ClientStarted());
 
