@@ -299,12 +299,14 @@ namespace Tests
             try
             {
                 UISprite back1 = Make<UISprite>("back1"), back2 = Make<UISprite>("back2");
-                Make<GreyBackScreenControl>("grey1", g => { g.mSpecifiedBackSprite = back1; g.mOpenAudio = true; });
+                GreyBackScreenControl grey1 = Make<GreyBackScreenControl>("grey1", g => { g.mSpecifiedBackSprite = back1; g.mOpenAudio = true; g.mUseBackBlurEffect = true; g.mGrayEffect = true; });
                 GreyBackScreenControl grey2 = Make<GreyBackScreenControl>("grey2", g => { g.mSpecifiedBackSprite = back2; g.mCloseAudio = true; g.mUseBackBlurEffect = true; g.mGrayEffect = true; });
                 Assert.Equal(new[] { false, true, true }, new[] { back1.enabled, back2.enabled, GreyBackScreenControl.GrayEffect });
                 grey2.gameObject.SetActive(false);
-                Assert.Equal(new[] { true, false, false }, new[] { back1.enabled, back2.enabled, GreyBackScreenControl.GrayEffect });
-                Assert.Equal(new[] { "enable True False", "enable False True", "disable False True" }, calls);
+                Assert.Equal(new[] { true, false, true }, new[] { back1.enabled, back2.enabled, GreyBackScreenControl.GrayEffect });
+                grey1.gameObject.SetActive(false);
+                Assert.Equal(new[] { false, false, false }, new[] { back1.enabled, back2.enabled, GreyBackScreenControl.GrayEffect });
+                Assert.Equal(new[] { "enable True False", "enable False True", "disable False True", "disable True False" }, calls);
             }
             finally
             {

@@ -12,6 +12,7 @@ namespace MobileGameDemo
         private static List<UIWidget> mAllBackSprite = new List<UIWidget>();
         private static List<UIWidget> mAllNeedActive = new List<UIWidget>();
         private static List<UIWidget> mAllNeedActiveUsedBackBlur = new List<UIWidget>();
+        private static List<UIWidget> mAllNeedActiveUsedGrayEffect = new List<UIWidget>();
         public static bool GrayEffect = false;
         public bool mUseBackBlurEffect = false;
         public bool mGrayEffect = false;
@@ -52,6 +53,8 @@ namespace MobileGameDemo
                 {
                     GrayEffect = mGrayEffect;
                     mAllNeedActiveUsedBackBlur.Add(mSpecifiedBackSprite);
+                    if (mGrayEffect)
+                        mAllNeedActiveUsedGrayEffect.Add(mSpecifiedBackSprite);
                 }
             }
 
@@ -75,7 +78,9 @@ namespace MobileGameDemo
                 mSpecifiedBackSprite.enabled = false;
                 mAllNeedActive.Remove(mSpecifiedBackSprite);
                 mAllNeedActiveUsedBackBlur.Remove(mSpecifiedBackSprite);
-                GrayEffect = false;
+                mAllNeedActiveUsedGrayEffect.Remove(mSpecifiedBackSprite);
+                //the top blurred screen left keeps its grey effect
+                GrayEffect = mAllNeedActiveUsedBackBlur.Count > 0 && mAllNeedActiveUsedGrayEffect.Contains(mAllNeedActiveUsedBackBlur[mAllNeedActiveUsedBackBlur.Count - 1]);
 
                 //try enable last
                 if (mAllNeedActive.Count > 0)
