@@ -57,7 +57,7 @@ namespace Tests
         }
 
         // A pack that can't be saved (the storage is full) or unpacked stops the flow at the disk-full box:
-        // nothing is marked as downloaded or done and the game does not go on.
+        // a pack not saved is not marked as downloaded, the flow is not marked done and the game does not go on.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
