@@ -1,14 +1,11 @@
-using OBBResUpdate;
 using MobileGameDemo;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Xml;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Time = UnityEngine.Time;
 
 /// <summary>
@@ -199,7 +196,7 @@ namespace OBBResUpdate
         {
             get
             {
-                return (int)(mAllNeedDecompressAssetCount == 0 ? 0 : ((float)mCurrentDecompressAssetCount / (float)mAllNeedDecompressAssetCount * 100));
+                return (int)(mAllNeedDecompressAssetCount == 0 ? 0 : ((float)mCurrentDecompressAssetCount / mAllNeedDecompressAssetCount * 100));
             }
         }
 
@@ -449,9 +446,9 @@ namespace OBBResUpdate
         private string GetSizeStr(int size)
         {
             //1M
-            float M = (float)size / (1024f * 1024f);
+            float M = size / (1024f * 1024f);
             //1KB
-            float KB = (float)size / 1024f;
+            float KB = size / 1024f;
 
             if (M > 1)
             {
@@ -843,10 +840,10 @@ namespace OBBResUpdate
             xml.LoadXml(text);
 
             XmlElement root = xml.DocumentElement;
-            var record = root.GetEnumerator();
-            while (record.MoveNext())
+            var enumerator = root.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                XmlElement element = record.Current as XmlElement;
+                XmlElement element = enumerator.Current as XmlElement;
                 file.mSize.Add(element.GetAttribute("fpath"), Convert.ToInt32(element.GetAttribute("size")));
             }
         }
@@ -877,23 +874,23 @@ namespace OBBResUpdate
             if (suffix == false)
             {//不带后缀
                 string path = filePath.Replace("\\", "/");
-                int length = path.LastIndexOf("/");
-                int length1 = path.LastIndexOf(".");
-                if (length == -1)
+                int startPos = path.LastIndexOf("/");
+                int endPos = path.LastIndexOf(".");
+                if (startPos == -1)
                     throw (new Exception("can not find .!!!"));
-                if (length1 == -1)
+                if (endPos == -1)
                     throw (new Exception("can not find /!!!"));
 
-                return path.Substring(length + 1, length1 - length - 1);
+                return path.Substring(startPos + 1, endPos - startPos - 1);
             }
             else
             {
                 string path = filePath.Replace("\\", "/");
-                int length = path.LastIndexOf("/");
-                if (length == -1)
+                int startPos = path.LastIndexOf("/");
+                if (startPos == -1)
                     throw (new Exception("can not find /!!!"));
 
-                return path.Substring(length + 1, path.Length - length - 1);
+                return path.Substring(startPos + 1, path.Length - startPos - 1);
             }
         }
 
@@ -911,11 +908,11 @@ namespace OBBResUpdate
         public static string getPath(string filePath)
         {
             string path = filePath.Replace("\\", "/");
-            int length = path.LastIndexOf("/");
-            if (length == -1)
+            int startPos = path.LastIndexOf("/");
+            if (startPos == -1)
                 throw (new Exception("can not find /!!!"));
 
-            return path.Substring(0, length);
+            return path.Substring(0, startPos);
         }
 
         /// <summary>
@@ -944,29 +941,29 @@ namespace OBBResUpdate
         delegate void HandleFinishDownload();
         internal byte[] LoadFile(string filename, ref XmlDocument xmlheader, byte[] allData)
         {
-            string[] _filepath = filename.Split('\\', '/');
-            string filePathNamesNode = "/File[@Name=\"" + _filepath[_filepath.Length - 1] + "\"]";
-            string directionNodePathNamesNode = "/AllText";
-            for (int i = 0; i < _filepath.Length - 1; i++)
+            string[] dirs = filename.Split('\\', '/');
+            string fileSearch = "/File[@Name=\"" + dirs[dirs.Length - 1] + "\"]";
+            string dirSearch = "/AllText";
+            for (int i = 0; i < dirs.Length - 1; i++)
             {
-                directionNodePathNamesNode += "/Directory[@Name=\"" + _filepath[i] + "\"]";
+                dirSearch += "/Directory[@Name=\"" + dirs[i] + "\"]";
             }
-            XmlNode _node = xmlheader.SelectSingleNode(directionNodePathNamesNode + filePathNamesNode);
-            if (null == _node)
+            XmlNode fileNode = xmlheader.SelectSingleNode(dirSearch + fileSearch);
+            if (null == fileNode)
             {
                 return null;
             }
-            int m_iStartPos = Convert.ToInt32(_node.Attributes["StartPos"].Value);
-            int m_iSecPos = Convert.ToInt32(_node.Attributes["Length"].Value);
-            if (allData.Length < m_iStartPos + m_iSecPos)
+            int startPos = Convert.ToInt32(fileNode.Attributes["StartPos"].Value);
+            int length = Convert.ToInt32(fileNode.Attributes["Length"].Value);
+            if (allData.Length < startPos + length)
             {
-                string error = string.Format("{0}, {1}-{2}, out of range", filename, m_iStartPos, m_iSecPos);
+                string error = string.Format("{0}, {1}-{2}, out of range", filename, startPos, length);
                 Debug.LogError(error);
                 return null;
             }
 
-            byte[] fileData = new byte[m_iSecPos];
-            Array.Copy(allData, m_iStartPos, fileData, 0, m_iSecPos);
+            byte[] fileData = new byte[length];
+            Array.Copy(allData, startPos, fileData, 0, length);
 
             return fileData;
         }
