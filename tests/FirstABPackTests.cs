@@ -84,7 +84,7 @@ namespace Tests
                 Assert.False(Game.ClientStarted());
 
                 // The box's OK ends the app and its unpacking threads: here they end as a finished flow ends them.
-                typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildOBBFileExcute", BindingFlags.Instance | BindingFlags.NonPublic)
+                typeof(FirstABPackResUpdate.GameResUpdateMng).GetField("mBuildFirstABPackExcute", BindingFlags.Instance | BindingFlags.NonPublic)
                     .SetValue(GameObject.Find("Launcher").GetComponent<FirstABPackResUpdate.GameResUpdateMng>(), true);
             }
         }

@@ -75,7 +75,7 @@ namespace FirstABPackResUpdate
 		#endregion
 		#endregion
 		//生成DownLoadCache的标记
-		private bool mBuildOBBFileExcute = false;
+		private bool mBuildFirstABPackExcute = false;
 		#region 正在下载的时候用户点击确认按钮强行终止下载的标记
 		private bool mForceTermination = false;
 		#endregion
@@ -203,8 +203,8 @@ namespace FirstABPackResUpdate
 
 			AddChild(GameObject.Find("UI Root"), mMsgBoxObj);
 			//找到确认按钮，并绑定回调函数MsgBoxConfirmButtonOnClick
-			UIEventListener mUIEventListener = UIEventListener.Get(mMsgBoxObj.transform.Find(mMsgBoxConfirmButton).gameObject);
-			mUIEventListener.onClick = MsgBoxConfirmButtonOnClick;
+			UIEventListener uiListener = UIEventListener.Get(mMsgBoxObj.transform.Find(mMsgBoxConfirmButton).gameObject);
+			uiListener.onClick = MsgBoxConfirmButtonOnClick;
 			//隐藏提示框
 			mMsgBoxObj.SetActive(false);
 
@@ -218,11 +218,11 @@ namespace FirstABPackResUpdate
 			SetLableWhitShadow(mMsgBoxObj, "Title", "Shadow", FontTextPropertyMgr.GetStr(4500002));
 			SetLableWhitShadow(mMsgBoxObj, "Button3/Background/Label", "Shadow", FontTextPropertyMgr.GetStr(4500003));
 
-			TextAsset OBBFileServerInfo = Resources.Load("FirstABPackServer") as TextAsset;
-			string[] serverInfo = OBBFileServerInfo.text.Split('|');
+			TextAsset firstABPackServerInfo = Resources.Load("FirstABPackServer") as TextAsset;
+			string[] serverInfo = firstABPackServerInfo.text.Split('|');
             ServerRootPahtCareVersion = serverInfo[0];
             FirstABPackGuid = serverInfo[1];
-            Resources.UnloadAsset(OBBFileServerInfo);
+            Resources.UnloadAsset(firstABPackServerInfo);
         }
 
         public static string GetFirstABPackCompleteRootPath()
@@ -235,17 +235,17 @@ namespace FirstABPackResUpdate
         {
             bool ret = false;
             //读取本地的第一次分包ID
-            TextAsset OBBFileServerInfo = Resources.Load("FirstABPackServer") as TextAsset;
-            string[] serverInfo = OBBFileServerInfo.text.Split('|');
+            TextAsset firstABPackServerInfo = Resources.Load("FirstABPackServer") as TextAsset;
+            string[] serverInfo = firstABPackServerInfo.text.Split('|');
             string FirstABGuid = serverInfo[1];
 
             string path = string.Format("{0}/{1}", GetFirstABPackCompleteRootPath(), "FirstABPackComplete.txt");
             if (File.Exists(path))
             {
                 FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                byte[] raw_file_md5 = new byte[fs.Length];
-                fs.Read(raw_file_md5, 0, (int)fs.Length);
-                StreamReader sr = new StreamReader(new MemoryStream(raw_file_md5), Encoding.Default);
+                byte[] markBytes = new byte[fs.Length];
+                fs.Read(markBytes, 0, (int)fs.Length);
+                StreamReader sr = new StreamReader(new MemoryStream(markBytes), Encoding.Default);
                 string temp = sr.ReadToEnd();
                 sr.Close();
                 fs.Close();
@@ -280,7 +280,7 @@ namespace FirstABPackResUpdate
 				{
 					return 100;
 				}
-				return mAllNeedDownLoadBytes==0?0:(int)(((float)(mCurrentDownLoadBytes+mCurDownLoadAssetBytes*mCurDownLoadAssetProgress)/mAllNeedDownLoadBytes)*100);
+				return mAllNeedDownLoadBytes==0?0:(int)(((mCurrentDownLoadBytes+mCurDownLoadAssetBytes*mCurDownLoadAssetProgress)/mAllNeedDownLoadBytes)*100);
 			}
 		}
 		public string ProgressStr
@@ -301,7 +301,7 @@ namespace FirstABPackResUpdate
 		{
 			get
 			{
-				return (int)(mAllNeedDecompressAssetCount1 == 0 ? 0 : ((float)mCurrentDecompressAssetCount1 / (float)mAllNeedDecompressAssetCount1) * 100);
+				return (int)(mAllNeedDecompressAssetCount1 == 0 ? 0 : ((float)mCurrentDecompressAssetCount1 / mAllNeedDecompressAssetCount1) * 100);
 			}
 		}
 		public string DecompressPrograssStr1
@@ -315,7 +315,7 @@ namespace FirstABPackResUpdate
 		{
 			get
 			{
-				return (int)(mAllNeedDecompressAssetCount2 == 0 ? 0 : ((float)mCurrentDecompressAssetCount2 / (float)mAllNeedDecompressAssetCount2) * 100);
+				return (int)(mAllNeedDecompressAssetCount2 == 0 ? 0 : ((float)mCurrentDecompressAssetCount2 / mAllNeedDecompressAssetCount2) * 100);
 			}
 		}
 		public string DecompressPrograssStr2
@@ -384,12 +384,12 @@ namespace FirstABPackResUpdate
 			{
 				mBadConnectObj.SetActive(false);
 
-				if (!mBuildOBBFileExcute)
+				if (!mBuildFirstABPackExcute)
 				{
 					//清理临时文件并标记第一次分包完成，然后交给热更新流程
 					StartCoroutine(BuildFirstABPack());
 
-					mBuildOBBFileExcute = true;
+					mBuildFirstABPackExcute = true;
 				}
 				return;
 			}
@@ -477,16 +477,16 @@ namespace FirstABPackResUpdate
 					}
 					SetLableWhitShadow(mProgressPrompt, "Shadow", FontTextPropertyMgr.GetStr(4500004) + mPointStr);
 					mProgressLabel.text = ProgressStr;
-					mProgressSlider.value = (float)Prograss / 100f;
+					mProgressSlider.value = Prograss / 100f;
 
 					SetLableWhitShadow(mDecompressProgress1, "TiShi", "Shadow", FontTextPropertyMgr.GetStr(4500049) + mPointStr);
 					mDecompressProgress1.transform.Find("ProgressText").GetComponent<UILabel>().text = DecompressPrograssStr1 + " (" +  compressBytes1.Count.ToString() + ")";
-					mDecompressProgress1.GetComponent<UISlider>().value = (float)DecompressPrograss1 / 100f;
+					mDecompressProgress1.GetComponent<UISlider>().value = DecompressPrograss1 / 100f;
 
 
 					SetLableWhitShadow(mDecompressProgress2, "TiShi", "Shadow", FontTextPropertyMgr.GetStr(4500049) + mPointStr);
 					mDecompressProgress2.transform.Find("ProgressText").GetComponent<UILabel>().text = DecompressPrograssStr2 + " (" + compressBytes2.Count.ToString() + ")";
-                    mDecompressProgress2.GetComponent<UISlider>().value = (float)DecompressPrograss2 / 100f;
+                    mDecompressProgress2.GetComponent<UISlider>().value = DecompressPrograss2 / 100f;
 					#endregion
 					break;
 				case EUpdateFlag.eUpdateApk:
@@ -650,9 +650,9 @@ namespace FirstABPackResUpdate
 			mWaitSingleBytesDownLoadLimit = 6.0f;
 			mContinueDownloadFailCount = 1;
 			#region 拉取服务器上的第一次分包相关的通知
-			string OBBFileServerInfo = ServerRootPahtCareVersion + "/" + FirstABPackFileServerName + mServerFileSuffix;
+			string firstABPackServerInfo = ServerRootPahtCareVersion + "/" + FirstABPackFileServerName + mServerFileSuffix;
 			List<object> serverVersionParam = new List<object>();
-			serverVersionParam.Add(OBBFileServerInfo);
+			serverVersionParam.Add(firstABPackServerInfo);
 			mDownLoadServerMD5 = true;
             HandleFinishDownload serverVersionHandleFinishDown = delegate ()
             {
@@ -844,7 +844,7 @@ namespace FirstABPackResUpdate
 						DecompressData data;
 						lock (compressBytes1)
 						{
-							data = (DecompressData)compressBytes1.Peek();
+							data = compressBytes1.Peek();
 						}
 						CheckFolder(getPath(data.localPath));
 						if (File.Exists(data.localPath + "CompressTemp"))
@@ -868,7 +868,7 @@ namespace FirstABPackResUpdate
 					}
 				}
 
-				if (mBuildOBBFileExcute)
+				if (mBuildFirstABPackExcute)
 				{
 					//主线程解压完，销毁子线程
 					decompressThread1.Abort();
@@ -888,7 +888,7 @@ namespace FirstABPackResUpdate
 						DecompressData data;
 						lock (compressBytes2)
 						{
-							data = (DecompressData)compressBytes2.Peek();
+							data = compressBytes2.Peek();
 						}
 						CheckFolder(getPath(data.localPath));
 						if (File.Exists(data.localPath + "CompressTemp"))
@@ -911,7 +911,7 @@ namespace FirstABPackResUpdate
 					}
 				}
 
-				if (mBuildOBBFileExcute)
+				if (mBuildFirstABPackExcute)
 				{
 					//主线程解压完，销毁子线程
 					decompressThread2.Abort();
@@ -1058,8 +1058,8 @@ namespace FirstABPackResUpdate
 			SetLableWhitShadow(diskFullMsg, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
 			AddChild(GameObject.Find("UI Root"), diskFullMsg);
 			//找到确认按钮，并绑定回调函数ExitGame
-			UIEventListener mUIEventListener = UIEventListener.Get(diskFullMsg.transform.Find(mMsgBoxConfirmButton).gameObject);
-			mUIEventListener.onClick += ExitGame;
+			UIEventListener uiListener = UIEventListener.Get(diskFullMsg.transform.Find(mMsgBoxConfirmButton).gameObject);
+			uiListener.onClick += ExitGame;
 
 			//流程暂定
 			StopAllCoroutines();
@@ -1074,15 +1074,15 @@ namespace FirstABPackResUpdate
 				return;
 			}
 
-			GameObject diskFullMsg = GameObject.Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
-			diskFullMsg.GetComponent<UIPanel>().depth = 40;
+			GameObject gameErrorMsg = GameObject.Instantiate(Launcher.GetPrefab(mMsgBoxPrefab)) as GameObject;
+			gameErrorMsg.GetComponent<UIPanel>().depth = 40;
 
-			diskFullMsg.transform.Find(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
-			SetLableWhitShadow(diskFullMsg, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
-			AddChild(GameObject.Find("UI Root"), diskFullMsg);
+			gameErrorMsg.transform.Find(mMsgBoxMsg).GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500021);
+			SetLableWhitShadow(gameErrorMsg, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500009));
+			AddChild(GameObject.Find("UI Root"), gameErrorMsg);
 			//找到确认按钮，并绑定回调函数ExitGame
-			UIEventListener mUIEventListener = UIEventListener.Get(diskFullMsg.transform.Find(mMsgBoxConfirmButton).gameObject);
-			mUIEventListener.onClick += ExitGame;
+			UIEventListener uiListener = UIEventListener.Get(gameErrorMsg.transform.Find(mMsgBoxConfirmButton).gameObject);
+			uiListener.onClick += ExitGame;
 
 			//流程暂定
 			StopAllCoroutines();
@@ -1182,7 +1182,7 @@ namespace FirstABPackResUpdate
 			#region 遍历服务器上的md5文件
 			foreach (var item in server.mSize)
 			{
-				string fileLocalFullPath = string.Format("{0}/{1}", PublicInfo.ClientABsPersistentDataPath, @item.Key);
+				string fileLocalFullPath = string.Format("{0}/{1}", PublicInfo.ClientABsPersistentDataPath, item.Key);
 
 				#region 没有_DecompressComplete，说明文件需要更新
 				if (!File.Exists(fileLocalFullPath + "_DecompressComplete"))
