@@ -223,8 +223,7 @@ namespace GameResUpdate {
 			string decompresssuccessFile = string.Format("{0}/{1}", MobileGameDemo.PublicInfo.ClientABsPersistentDataPath,
 				"DecompressSuccess");
 			if(!File.Exists(decompresssuccessFile)){
-				byte[] bytes = null;
-				bytes = ( Resources.Load("UniqueCode") as TextAsset).bytes;
+				byte[] bytes = ( Resources.Load("UniqueCode") as TextAsset).bytes;
 				bool ok = ReplaceLocalRes(UniqueCodeFile, bytes);
 				if(ok){
 					successFileOper();
@@ -604,11 +603,10 @@ namespace GameResUpdate {
 						CheckFolder(MobileGameDemo.PublicInfo.ClientABsPersistentDataPath + "/client/gameres/publish");
 						
 						SevenZipTool.DecompressStreamLZMA(mCurWWW.bytes, MobileGameDemo.PublicInfo.ClientABsPersistentDataPath + "/client/gameres/publish/md5Compressfile.txt");
-						FileStream fs2 = new FileStream(MobileGameDemo.PublicInfo.ClientABsPersistentDataPath + "/client/gameres/publish/md5Compressfile.txt", FileMode.Open);
-						StreamReader reader2 = new StreamReader(fs2);
+						FileStream fs = new FileStream(MobileGameDemo.PublicInfo.ClientABsPersistentDataPath + "/client/gameres/publish/md5Compressfile.txt", FileMode.Open);
 												
-						mServerPathMD5.mBytes = new byte[fs2.Length];
-						fs2.Read(mServerPathMD5.mBytes, 0, (int)fs2.Length);
+						mServerPathMD5.mBytes = new byte[fs.Length];
+						fs.Read(mServerPathMD5.mBytes, 0, (int)fs.Length);
 						mCurWWW.Dispose();
 						mCurWWW = null;
 						parseMD5File(Encoding.ASCII.GetString(mServerPathMD5.mBytes), ref mServerPathMD5);
@@ -625,8 +623,7 @@ namespace GameResUpdate {
 						
 						mDownLoadServerMD5Finish = true;
 						
-						reader2.Close();
-						fs2.Close();
+						fs.Close();
 						File.Delete(MobileGameDemo.PublicInfo.ClientABsPersistentDataPath + "/client/gameres/publish/md5Compressfile.txt");
 					};
 					serverMD5Param.Add(serverMD5HandleFinishDown);
@@ -661,8 +658,8 @@ namespace GameResUpdate {
 				new AndroidForceUpdateAddressPropertyMgr(new MemoryStream(bs));
 			
 			string SdkName = "NONE";
-			string SdkParam00 = Launcher.callSdkApi<string>("GetSdkInfo");
-			Dictionary<string, string> keyValueDicSdkInfo = Launcher.SplitStringToDic(SdkParam00);	
+			string sdkInfo = Launcher.callSdkApi<string>("GetSdkInfo");
+			Dictionary<string, string> keyValueDicSdkInfo = Launcher.SplitStringToDic(sdkInfo);	
 			SdkName = keyValueDicSdkInfo["SdkName"];
 
 			mForceUpdateAPKURL = rpm.GetURL(SdkName);
@@ -1069,11 +1066,11 @@ namespace GameResUpdate {
 			doc.LoadXml(text);
 			
 			XmlElement root = doc.DocumentElement;
-			IEnumerator errator = root.GetEnumerator();
+			IEnumerator enumerator = root.GetEnumerator();
 			
-			while(errator.MoveNext())
+			while(enumerator.MoveNext())
 			{
-				XmlElement ele = errator.Current as XmlElement;
+				XmlElement ele = enumerator.Current as XmlElement;
 				
 				file.mPathMD5.Add(ele.GetAttribute("fpath"), ele.GetAttribute("md5"));
 				file.mSize.Add(ele.GetAttribute("fpath"), Convert.ToInt32(ele.GetAttribute("size")));
