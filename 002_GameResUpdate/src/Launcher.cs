@@ -99,15 +99,15 @@ public class Launcher : MonoBehaviour
         mOrignalHeight = Screen.height;
 
         //信任证书
-        UnityEngine.Object txDataFile = GameResUpdateMng.LoadResource("Version.bytes".Replace(".bytes", string.Empty));
+        UnityEngine.Object txDataFile = GameResUpdateMng.LoadResource(GameResUpdateMng.SZVersionFile.Replace(".bytes", string.Empty));
         if (null != txDataFile)
         {
             TextAsset ta = txDataFile as TextAsset;
 
-            string txtData = GameResUpdateMng.OpenText("Version.bytes".Replace(".bytes", string.Empty));
+            string txtData = GameResUpdateMng.OpenText(GameResUpdateMng.SZVersionFile.Replace(".bytes", string.Empty));
             int downloadUrlBeginIndex = txtData.IndexOf("https://") + 8;
-            int nextSplashIndex = txtData.IndexOf("/", downloadUrlBeginIndex);
-            string serverHost = txtData.Substring(downloadUrlBeginIndex, nextSplashIndex - downloadUrlBeginIndex);
+            int nextSlashIndex = txtData.IndexOf("/", downloadUrlBeginIndex);
+            string serverHost = txtData.Substring(downloadUrlBeginIndex, nextSlashIndex - downloadUrlBeginIndex);
 
             using (AndroidJavaClass verifier = new AndroidJavaClass("com.evtaria2.HYHttpsVerifier"))
             {
