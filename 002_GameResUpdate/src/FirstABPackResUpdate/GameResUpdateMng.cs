@@ -216,7 +216,7 @@ namespace FirstABPackResUpdate
 
 			mBadConnectObj.GetComponent<UILabel>().text = FontTextPropertyMgr.GetStr(4500001);
 			SetLableWhitShadow(mMsgBoxObj, "Title", "Shadow", FontTextPropertyMgr.GetStr(4500002));
-			SetLableWhitShadow(mMsgBoxObj, "Button3/Background/Label", "Shadow", FontTextPropertyMgr.GetStr(4500003));
+			SetLableWhitShadow(mMsgBoxObj, mMsgBoxConfirmButtonLebel, "Shadow", FontTextPropertyMgr.GetStr(4500003));
 
 			TextAsset firstABPackServerInfo = Resources.Load("FirstABPackServer") as TextAsset;
 			string[] serverInfo = firstABPackServerInfo.text.Split('|');
