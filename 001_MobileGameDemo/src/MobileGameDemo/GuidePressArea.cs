@@ -8,19 +8,19 @@ namespace MobileGameDemo
 		public GameObject PressArea2;
 		public UITexture BackTexture;
 
-		public void Reset(float height, float wight)
+		public void Reset(float height, float width)
 		{
 			if(null != PressArea1)
 			{
 				UIWidget widget1 = PressArea1.GetComponent<UIWidget>();
-				float size1X = PressArea1.transform.localPosition.x + wight / 2 + widget1.width / 2f;
+				float size1X = PressArea1.transform.localPosition.x + width / 2 + widget1.width / 2f;
 				float size1Y = PressArea1.transform.localPosition.y - height / 2 + widget1.height / 2f;
-				float xx1 = size1X / wight;
-				float yy1 = size1Y / height;
-				float xxx1 = widget1.width / wight;
-				float yyy1 = widget1.height / height;
+				float right1 = size1X / width;
+				float top1 = size1Y / height;
+				float width1 = widget1.width / width;
+				float height1 = widget1.height / height;
 
-				BackTexture.material.SetVector("_EmptyFiled1", new Vector4(xx1 - xxx1, xx1, 1 + yy1 - yyy1, 1 + yy1));
+				BackTexture.material.SetVector("_EmptyFiled1", new Vector4(right1 - width1, right1, 1 + top1 - height1, 1 + top1));
 			}
 			else
 			{
@@ -31,14 +31,14 @@ namespace MobileGameDemo
 			if(null != PressArea2)
 			{
 				UIWidget widget2 = PressArea2.GetComponent<UIWidget>();
-				float size2X = PressArea2.transform.localPosition.x + wight / 2 + widget2.width / 2f;
+				float size2X = PressArea2.transform.localPosition.x + width / 2 + widget2.width / 2f;
 				float size2Y = PressArea2.transform.localPosition.y - height / 2 + widget2.height / 2f;
-				float xx2 = size2X / wight;
-				float yy2 = size2Y / height;
-				float xxx2 = widget2.width / wight;
-				float yyy2 = widget2.height / height;
+				float right2 = size2X / width;
+				float top2 = size2Y / height;
+				float width2 = widget2.width / width;
+				float height2 = widget2.height / height;
 				
-				BackTexture.material.SetVector("_EmptyFiled2", new Vector4(xx2 - xxx2, xx2, 1 + yy2 - yyy2, 1 + yy2));
+				BackTexture.material.SetVector("_EmptyFiled2", new Vector4(right2 - width2, right2, 1 + top2 - height2, 1 + top2));
 			}
 			else
 			{
