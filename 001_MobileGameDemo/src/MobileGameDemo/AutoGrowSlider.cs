@@ -1,5 +1,4 @@
 using UnityEngine;
-using MobileGameDemo;
 
 namespace MobileGameDemo
 {
@@ -18,14 +17,14 @@ namespace MobileGameDemo
         public float mGrowValue = 0.1f;
         public bool mLastZeroValueInTopNeedReset = true;
         public float mTotalValue = 0;
-        private float mDetlaTime = 0;
+        private float mDeltaTime = 0;
 
         private bool mDelay = false;
         private float mDelayValue = 0;
         private bool mGrowing = false;
         void Start()
         {
-            mDetlaTime = mGrowTime;
+            mDeltaTime = mGrowTime;
             mDelay = false;
         }
 
@@ -35,8 +34,8 @@ namespace MobileGameDemo
         {
             if (mTotalValue > 0)
             {
-                mDetlaTime += Time.unscaledDeltaTime;
-                if (mDetlaTime > mGrowTime)
+                mDeltaTime += Time.unscaledDeltaTime;
+                if (mDeltaTime > mGrowTime)
                 {
                     float sliderValue = 0.0f;
                     if (null != mUISlider)
@@ -82,7 +81,7 @@ namespace MobileGameDemo
                     if (mTotalValue <= 0.001f)
                         mTotalValue = 0.0f;
 
-                    mDetlaTime = 0.0f;
+                    mDeltaTime = 0.0f;
                 }
             }
             else
@@ -120,7 +119,7 @@ namespace MobileGameDemo
         public void Reset()
         {
             mTotalValue = 0.0f;
-            mDetlaTime = 0.0f;
+            mDeltaTime = 0.0f;
         }
 
         public bool isOver()

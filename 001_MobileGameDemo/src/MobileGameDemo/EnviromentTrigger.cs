@@ -29,7 +29,7 @@ namespace MobileGameDemo
 
 		bool playLastFrame = false;
 
-		static Dictionary<GameObject, List<EnviromentTrigger>> mEnvriomentTriggers = new Dictionary<GameObject, List<EnviromentTrigger>>();
+		static Dictionary<GameObject, List<EnviromentTrigger>> mEnviromentTriggers = new Dictionary<GameObject, List<EnviromentTrigger>>();
 		// Use this for initialization
 		void Start () 
 		{
@@ -49,10 +49,10 @@ namespace MobileGameDemo
 			mCurExitDelayTime = ExitDelayTime;
 
 			List<EnviromentTrigger> triggers = null;
-			if(!mEnvriomentTriggers.TryGetValue(gameObject, out triggers))
+			if(!mEnviromentTriggers.TryGetValue(gameObject, out triggers))
 			{
 				triggers = new List<EnviromentTrigger>();
-				mEnvriomentTriggers.Add(gameObject, triggers);
+				mEnviromentTriggers.Add(gameObject, triggers);
 			}
 			triggers.Add(this);
 			if(triggers.Count > count)
@@ -68,7 +68,7 @@ namespace MobileGameDemo
 		void SelectTrigger()
 		{
 			List<EnviromentTrigger> triggers;
-			if(mEnvriomentTriggers.TryGetValue(gameObject, out triggers))
+			if(mEnviromentTriggers.TryGetValue(gameObject, out triggers))
 			{
 				int randCount = Random.Range(0, count);
 				for(int i = 0; i < triggers.Count; i++)
@@ -87,7 +87,7 @@ namespace MobileGameDemo
 
 		void OnDestroy () 
 		{
-			mEnvriomentTriggers.Remove(gameObject);
+			mEnviromentTriggers.Remove(gameObject);
 		}
 
 		// Update is called once per frame

@@ -11,7 +11,7 @@ namespace MobileGameDemo
         public VoidDelegate EndDragHandle;
 
         public GameObject DragObject;
-        private static GameObject CurContanier;
+        private static GameObject CurContainer;
         private static FakeDragEffect CurDragEffect;
 
         private static bool DragActive;
@@ -28,7 +28,7 @@ namespace MobileGameDemo
             if (NeedDragFail && CurDragEffect == this)
             {
                 if (null != DragFailHandle)
-                    DragFailHandle(CurContanier, DragObject);
+                    DragFailHandle(CurContainer, DragObject);
                 DragActive = false;
                 DragObject.SetActive(false);
                 NeedDragFail = false;
@@ -49,7 +49,7 @@ namespace MobileGameDemo
                 pos.z = 1.0f;
                 DragObject.gameObject.transform.localPosition = pos;
                 DragActive = true;
-                CurContanier = go;
+                CurContainer = go;
                 CurDragEffect = this;
             }
 

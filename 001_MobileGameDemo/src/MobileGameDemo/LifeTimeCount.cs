@@ -8,15 +8,15 @@ namespace MobileGameDemo
         public delegate void VoidDelegate();
 
         public VoidDelegate mHandle;
-        float mTimeDelat = 0;
+        float mTimeDelta = 0;
 
         void Update()
         {
             if (mHandle != null)
             {
-                mTimeDelat += Time.unscaledDeltaTime;
+                mTimeDelta += Time.unscaledDeltaTime;
 
-                if (mTimeDelat > lifeTime)
+                if (mTimeDelta > lifeTime)
                 {
                     mHandle();
                     mHandle = null;

@@ -18,7 +18,7 @@ namespace MobileGameDemo
         public float mGrowValue = 0.1f;
         public bool mLastZeroValueInTopNeedReset = true;
         public float mTotalValue = 0;
-        private float mDetlaTime = 0;
+        private float mDeltaTime = 0;
 
         private bool mDelay = false;
         private float mDelayValue = 0;
@@ -26,7 +26,7 @@ namespace MobileGameDemo
         private bool isFill = false;
         void Start()
         {
-            mDetlaTime = mGrowTime;
+            mDeltaTime = mGrowTime;
             mDelay = false;
         }
 
@@ -36,8 +36,8 @@ namespace MobileGameDemo
         {
             if (mTotalValue > 0)
             {
-                mDetlaTime += Time.unscaledDeltaTime;
-                if (mDetlaTime > mGrowTime)
+                mDeltaTime += Time.unscaledDeltaTime;
+                if (mDeltaTime > mGrowTime)
                 {
                     float sliderValue = 0.0f;
                     if (null != mUISprite)
@@ -124,7 +124,7 @@ namespace MobileGameDemo
                     if (mTotalValue <= 0.001f)
                         mTotalValue = 0.0f;
 
-                    mDetlaTime = 0.0f;
+                    mDeltaTime = 0.0f;
                 }
             }
             else
@@ -144,7 +144,7 @@ namespace MobileGameDemo
         public void Reset()
         {
             mTotalValue = 0.0f;
-            mDetlaTime = 0.0f;
+            mDeltaTime = 0.0f;
         }
     }
 }

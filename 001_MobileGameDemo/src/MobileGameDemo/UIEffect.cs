@@ -1,5 +1,4 @@
 using UnityEngine;
-using MobileGameDemo;
 
 namespace MobileGameDemo
 {
@@ -19,7 +18,7 @@ namespace MobileGameDemo
 
         private float mLifeTime;
         private GameObject mEffect;
-        private float mTimeDelat;
+        private float mTimeDelta;
         void Start()
         {
             EffectScript script = Resource.GetComponent<EffectScript>();
@@ -45,8 +44,8 @@ namespace MobileGameDemo
         {
             if (null != mEffect)
             {
-                mTimeDelat += Time.unscaledDeltaTime;
-                if (mTimeDelat > mLifeTime)
+                mTimeDelta += Time.unscaledDeltaTime;
+                if (mTimeDelta > mLifeTime)
                 {
                     Reset();
                 }
@@ -73,7 +72,7 @@ namespace MobileGameDemo
                 GameObject.DestroyImmediate(mEffect);
                 mEffect = null;
             }
-            mTimeDelat = 0.0f;
+            mTimeDelta = 0.0f;
         }
 
         public void Play()

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MobileGameDemo;
 
 namespace MobileGameDemo
 {
@@ -12,7 +11,7 @@ namespace MobileGameDemo
         public static getStrDel getStr;
         public static bool mIsUILabelStrTableEnable = false;
         
-        public int KeyUint = new int();
+        public int KeyUint;
      
         uint OldUint;
         bool mStarted;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MobileGameDemo;
 
 namespace MobileGameDemo
 {
